@@ -27,7 +27,7 @@ namespace Lanrolia
 
         public LuaCompiler(string app_temp_dir)
         {
-            this.tmpdir = new DirectoryInfo(app_temp_dir + @"\luac");
+            this.tmpdir = new DirectoryInfo(app_temp_dir + Path.DirectorySeparatorChar + "luac");
         }
 
         public void Compile(string sourceFileName, Encoding src_encd)
@@ -43,16 +43,16 @@ namespace Lanrolia
             CompilationStarted(this);
             // The compiler executable is expected in the luac folder under the directory given to
             // the constructor.
-            string root = tmpdir + @"\luac52.exe";
+            string root = tmpdir + Path.DirectorySeparatorChar.ToString() + "luac52.exe";
             try
             {
                 scriptdir = new FileInfo(sourceFileName).Directory; // Extract file directory
-                int tmp = sourceFileName.LastIndexOf("\\") + 1;
+                int tmp = sourceFileName.LastIndexOf(Path.DirectorySeparatorChar) + 1;
                 scriptname = sourceFileName.Substring(tmp, sourceFileName.Length - tmp); // Extract filename
                 // "C:\s\Game.LUA" gives "Game", and the output goes to "C:\s\Game.out".
                 scriptname = scriptname.Substring(0, scriptname.ToLower().LastIndexOf(".lua")); // Atracts extension
 
-                string out_file = scriptdir.FullName + "\\" + scriptname + ".out";
+                string out_file = scriptdir.FullName + Path.DirectorySeparatorChar + scriptname + ".out";
 
 
                 // Compiling ...

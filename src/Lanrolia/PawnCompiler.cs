@@ -22,7 +22,7 @@ namespace Lanrolia
         /// при компиляции, с файлами компилятора PAWN</param>
         public PawnCompiler(string app_temp_dir)
         {
-            this.tmpdir = new DirectoryInfo(app_temp_dir + "\\pawncc");
+            this.tmpdir = new DirectoryInfo(app_temp_dir + Path.DirectorySeparatorChar + "pawncc");
         }
 
         #region Interface Members
@@ -53,19 +53,19 @@ namespace Lanrolia
             try
             {
                 this.scriptdir = new FileInfo(sourceFileName).Directory;
-                // The name is taken after the last backslash; "a.b.pwn" gives "a.b".
-                int el = sourceFileName.LastIndexOf("\\")+1;
+                // The name is taken after the last directory separator; "a.b.pwn" gives "a.b".
+                int el = sourceFileName.LastIndexOf(Path.DirectorySeparatorChar)+1;
                 this.scriptname = sourceFileName.Substring(el, sourceFileName.Length - el);
                 // выделяем имя скрипта
                 this.scriptname = this.scriptname.Substring(0, this.scriptname.ToLower().LastIndexOf(".pwn"));
 
                 // Includes come from a pawno\include folder next to the script's parent folder; a
                 // script in a drive root has no Parent and throws here.
-                string inc_path = this.scriptdir.Parent.FullName + "\\pawno\\include";
+                string inc_path = this.scriptdir.Parent.FullName + Path.DirectorySeparatorChar + "pawno" + Path.DirectorySeparatorChar + "include";
                 // Запускаем компилятор
                 Process p = new Process();
-                p.StartInfo.FileName = tmpdir + "\\pawncc.exe";
-                string errpath = tmpdir + "\\err.log";
+                p.StartInfo.FileName = tmpdir + Path.DirectorySeparatorChar.ToString() + "pawncc.exe";
+                string errpath = tmpdir + Path.DirectorySeparatorChar.ToString() + "err.log";
                 // -e writes errors to err.log in tmpdir, -i adds the include path; the compiler
                 // runs in the script folder, so its output lands there.
                 p.StartInfo.Arguments = "\"" + sourceFileName + "\" -e\"" + errpath + "\" -i\"" + inc_path + "\"";

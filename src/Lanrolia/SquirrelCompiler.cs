@@ -22,7 +22,7 @@ namespace Lanrolia
         /// </summary>
         public SquirrelCompiler(string app_temp_dir)
         {
-            this.tmpdir = new DirectoryInfo(app_temp_dir + "\\sqcc");
+            this.tmpdir = new DirectoryInfo(app_temp_dir + Path.DirectorySeparatorChar + "sqcc");
         }
 
         #region Interface Members
@@ -55,9 +55,8 @@ namespace Lanrolia
             {
 
                 scriptdir = new FileInfo(sourceFileName).Directory;
-                // The name is taken after the last backslash; paths with forward slashes only
-                // would keep the folder part.
-                int el = sourceFileName.LastIndexOf("\\") + 1;
+                // The name is taken after the last directory separator.
+                int el = sourceFileName.LastIndexOf(Path.DirectorySeparatorChar) + 1;
                 this.scriptname = sourceFileName.Substring(el, sourceFileName.Length - el);
                 // выделяем имя скрипта
                 this.scriptname = this.scriptname.Substring(0, this.scriptname.ToLower().LastIndexOf(".nut"));
@@ -66,7 +65,7 @@ namespace Lanrolia
 
                 // run compiler
                 Process p = new Process();
-                p.StartInfo.FileName = tmpdir + "\\sqcc.exe";
+                p.StartInfo.FileName = tmpdir + Path.DirectorySeparatorChar.ToString() + "sqcc.exe";
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.CreateNoWindow = true;
                 p.StartInfo.WorkingDirectory = this.tmpdir.FullName;
@@ -85,16 +84,16 @@ namespace Lanrolia
 
                 if (exitcode != 0)
                 {
-                    string logdata = File.ReadAllText(tmpdir + "\\errors.log", Encoding.Default);
+                    string logdata = File.ReadAllText(tmpdir + Path.DirectorySeparatorChar.ToString() + "errors.log", Encoding.Default);
                     // Strips the script folder from the log so errors show bare file names.
-                    this.ReceivedFullLog.Invoke(this, logdata.Replace(scriptdir.FullName + "\\", ""));
+                    this.ReceivedFullLog.Invoke(this, logdata.Replace(scriptdir.FullName + Path.DirectorySeparatorChar, ""));
                 }
 
                 if (this.compiledOk)
                 {
                     // Overwrites any older .sq beside the source.
-                    File.Copy(tmpdir + "\\" + scriptname + ".sq",
-                        scriptdir.FullName + "\\" + this.scriptname + ".sq",
+                    File.Copy(tmpdir + Path.DirectorySeparatorChar.ToString() + scriptname + ".sq",
+                        scriptdir.FullName + Path.DirectorySeparatorChar + this.scriptname + ".sq",
                         true);
                     this.SetStatus(this, "Successfully compiled " + this.scriptname + ".nut");
                 }
@@ -123,14 +122,14 @@ namespace Lanrolia
             try
             {
                 // удаляем неудачный скомпилированный файл
-                FileInfo re = new FileInfo(this.scriptdir.FullName + "\\" + this.scriptname + ".sq");
+                FileInfo re = new FileInfo(this.scriptdir.FullName + Path.DirectorySeparatorChar + this.scriptname + ".sq");
                 // The .sq beside the source is deleted only after a failed run, so a successful
                 // copy stays.
                 if (!this.compiledOk)
                     if (re.Exists)
                         re.Delete();
-                File.Delete(tmpdir.FullName + "\\" + scriptname+ ".sq");
-                File.Delete(tmpdir.FullName + "\\errors.log");
+                File.Delete(tmpdir.FullName + Path.DirectorySeparatorChar + scriptname+ ".sq");
+                File.Delete(tmpdir.FullName + Path.DirectorySeparatorChar + "errors.log");
             }
             catch { } // no matter
         }

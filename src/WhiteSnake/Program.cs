@@ -102,7 +102,7 @@ namespace WhiteSnake
                             "VB.Net code (*.vb)|*.vb|" +
                             "C++ code (*.c, *.h, *.cc, *.cpp, *.hpp)|*.c;*.h;*.cc;*.cpp;*.hpp|" +
                             "Other Files (*.*)|*.*";
-            PluginEngine.Callback("OnLoad", MainWindow);
+            PluginEngine.Callback("OnLoad", new object[] { MainWindow });
         }
 
         public static void ConfigLoad()
