@@ -9,8 +9,14 @@ using Xunit;
 
 namespace WhiteSnake.Tests
 {
-    public class WindowTests
+    public class WindowTests : IDisposable
     {
+        // Lets Mono destroy the closed windows, which would otherwise keep the display's focus.
+        public void Dispose()
+        {
+            Application.DoEvents();
+        }
+
         public static string TempFile(string name, string text, Encoding encoding)
         {
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
