@@ -24,7 +24,7 @@ namespace Lanrolia
 
         /// <summary>
         /// Splits any '#' comment off value: "5 # max" gives Value "5" and Comment "max". AddValue
-        /// and Load create values this way, but the indexer setter stores text as given.
+        /// creates values this way, but the indexer setter stores text as given.
         /// </summary>
         public INIValue(string name, string value)
             : this(name, null, null)
@@ -401,7 +401,7 @@ namespace Lanrolia
                     str += " # " + val.Comment;
                 // A value with an empty Value and no comment would end in '='. Dropping it writes
                 // a bare name, which Load reads back as a list value with the same empty Value.
-                if (str.EndsWith("="))
+                if (val.Comment == null && str.EndsWith("="))
                     str = str.Substring(0, str.Length - 1);
                 to.WriteLine(str);
             }
@@ -490,8 +490,10 @@ namespace Lanrolia
                     // parse value
                     vVal = vVal.Substring(vName.Length + 1, vVal.Length - (vName.Length + 1));
 
-                    // create an ini value
-                    INIValue val = new INIValue(reps(vName, true), reps(vVal, true));
+                    // create an ini value; the comment is split off before '#' is unescaped
+                    string vComment;
+                    vVal = GetCommentFromValue(vVal, out vComment);
+                    INIValue val = new INIValue(reps(vName, true), reps(vVal, true), vComment);
 
                     if (currentNode != null)
                         // add value to current node
@@ -513,7 +515,7 @@ namespace Lanrolia
                 {
                     if (ini.Head == null)
                         ini.Head = new ININode();
-                    ini.Head.AddListValue(line);
+                    ini.Head.AddListValue(reps(line, true));
                 }
             }
 
@@ -570,12 +572,14 @@ namespace Lanrolia
             if (!back)
                 src = src.Replace("%", "%..%")
                     .Replace("=", "%..match%")
+                    .Replace("#", "%..sharp%")
                     .Replace("\r", "%..newliner%")
                     .Replace("\n", "%..newline%")
                     .Replace("[", "%..closurer%")
                     .Replace("]", "%..closurel%");
             else
                 src = src.Replace("%..match%", "=")
+                    .Replace("%..sharp%", "#")
                     .Replace("%..newline%", "\n")
                     .Replace("%..newliner%", "\r")
                     .Replace("%..closurer%", "[")

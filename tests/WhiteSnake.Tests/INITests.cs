@@ -14,10 +14,12 @@ namespace WhiteSnake.Tests
             const string name = "a=b [x] %y%";
             INIFile ini = new INIFile();
             ini.Head.AddValue("top", "1");
+            ini.Head.AddListValue("x=[%]");
             ININode node = ini.AddNode(name, "node note");
             node.AddValue("k=1", "v=%2[3]\r\nnext");
             node.AddValue("max", "5 # limit");
             node.AddListValue("listed");
+            node.Values.Add(new INIValue("lang", "C# 7", "note"));
             ini.AddNode(name).AddValue("second", "2");
 
             string file = WindowTests.TempFile("config.ini", "", Encoding.ASCII);
@@ -25,12 +27,15 @@ namespace WhiteSnake.Tests
             INIFile back = ProINI.Load(file, Encoding.Default);
 
             Assert.Equal("1", back.Head["top"]);
+            Assert.True(back.Head.IsValueExists("x=[%]"));
             Assert.Equal(2, back.GetCountOfNodesWithName(name));
             Assert.Equal("node note", back[name].Comment);
             Assert.Equal("v=%2[3]\r\nnext", back[name]["k=1"]);
             Assert.Equal("5", back[name]["max"]);
             Assert.Equal("limit", back[name].GetComment("max"));
             Assert.Equal("", back[name]["listed"]);
+            Assert.Equal("C# 7", back[name]["lang"]);
+            Assert.Equal("note", back[name].GetComment("lang"));
             Assert.Equal("2", back[name, 1]["second"]);
         }
 
