@@ -32,9 +32,11 @@ namespace WhiteSnake
             // are not unloaded.
             PluginEngine.Plugins = new List<PluginProfile>();
 
-            // Search ./plugins/*.dll
+            // Search ./plugins/*.dll; without that folder there are no plugins
+            string dir = string.Format("{0}{1}plugins{1}", Application.StartupPath, Path.DirectorySeparatorChar);
+            if (!Directory.Exists(dir)) return;
             string[] files = Directory.GetFiles(
-                string.Format("{0}{1}plugins{1}", Application.StartupPath, Path.DirectorySeparatorChar),
+                dir,
                 "*.dll",
                 SearchOption.TopDirectoryOnly);
             // One bad DLL is reported and skipped so the rest still load.

@@ -99,14 +99,15 @@ namespace WhiteSnake
         /// <returns>true - в случае успеха, false - при отмене сохранения</returns>
         public bool Save(bool _as)
         {
-            // A placeholder name such as "NewScript.pwn" is normally not an existing file, so the
-            // first save always asks for a path.
-            if (!File.Exists(this.FileName) || _as)
+            // A new document has only a placeholder name such as "NewScript.pwn", so the first
+            // save always asks for a path, even when a file of that name is in the working folder.
+            if (!this.FileExists || !File.Exists(this.FileName) || _as)
             {
                 if (Program.dgSave.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                     return false;
 
                 this.FileName = Program.dgSave.FileName;
+                this.FileExists = true;
                 
                 if (!File.Exists(FileName))
                     File.Create(FileName).Close(); // создаем пустой файл, распологающийся указанному месту

@@ -29,7 +29,7 @@ namespace WhiteSnake.Tests
         static void Xdotool(string args)
         {
             using (Process x = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false }))
-                x.WaitForExit();
+                if (!x.WaitForExit(30000)) x.Kill();
             Thread.Sleep(500);
         }
 
@@ -56,6 +56,25 @@ namespace WhiteSnake.Tests
             string config = File.ReadAllText(Path.Combine(dir, "config.ini"));
             Assert.Contains("[General]", config);
             Assert.Contains("[plugin_sample]" + Environment.NewLine + "used=2", config);
+        }
+
+        [Fact]
+        public void Start_WithoutAPluginsFolder_RunsAndSavesTheConfig()
+        {
+            string dir = CopyProgram();
+            Directory.Delete(Path.Combine(dir, "plugins"), true);
+            Run(dir, "", "alt+f", "x");
+            Assert.True(File.Exists(Path.Combine(dir, "config.ini")));
+        }
+
+        [Fact]
+        public void SaveOfANewScript_AsksForAPathThoughAFileInTheWorkingFolderHasItsName()
+        {
+            string dir = CopyProgram();
+            File.WriteAllText(Path.Combine(dir, "NewScript.pwn"), "keep");
+            // Escape cancels the Save dialog; a click in the window gives it the keys back.
+            Run(dir, "", "ctrl+s sleep 2 key Escape sleep 1 getwindowfocus mousemove --window %1 100 100 click 1", "alt+f", "x");
+            Assert.Equal("keep", File.ReadAllText(Path.Combine(dir, "NewScript.pwn")));
         }
 
         [Fact]
