@@ -111,13 +111,14 @@ namespace Lanrolia
         // DATA Received handlers
         void p_ErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
-            // e.Data is null when a stream closes, which adds one empty line per stream.
-            logStr += e.Data + Environment.NewLine;
+            // e.Data is null when a stream closes, which adds one empty line per stream. The two
+            // handlers can run at once on different threads.
+            lock (this) logStr += e.Data + Environment.NewLine;
         }
 
         void p_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {
-            logStr += e.Data + Environment.NewLine;
+            lock (this) logStr += e.Data + Environment.NewLine;
         }
     }
 }

@@ -73,10 +73,10 @@ namespace Lanrolia
                 p.StartInfo.Arguments = string.Format("\"{0}\" \"{1}.sq\"", sourceFileName, scriptname);
 
                 p.Start();
-                // Waits at most 30 seconds, then kills the compiler; a killed process gives a
-                // nonzero exit code and counts as failure.
+                // Waits at most 30 seconds, then kills the compiler and waits for it to end; a
+                // killed process gives a nonzero exit code and counts as failure.
                 p.WaitForExit(30000);
-                if (!p.HasExited) p.Kill();
+                if (!p.HasExited) { p.Kill(); p.WaitForExit(); }
                 int exitcode = p.ExitCode;
                 p.Dispose();
 

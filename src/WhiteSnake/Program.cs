@@ -38,10 +38,15 @@ namespace WhiteSnake
             Application.Run(MainWindow);
 
             // Runs after the main window closes. Settings are saved after plugins have seen
-            // OnExit.
-            PluginEngine.Callback("OnExit", null);
-
-            ConfigSave();
+            // OnExit, even when a plugin throws there.
+            try
+            {
+                PluginEngine.Callback("OnExit", null);
+            }
+            finally
+            {
+                ConfigSave();
+            }
 
             return 0;
         }
