@@ -335,9 +335,9 @@ namespace Lanrolia
             RemoveNode(nodeName, 0);
         }
 
-        public void RemoveNode(string nodeName, int numnber)
+        public void RemoveNode(string nodeName, int number)
         {
-            Nodes.RemoveAt(findIndex(nodeName, numnber));
+            Nodes.RemoveAt(findIndex(nodeName, number));
         }
 
         public bool IsNodeExists(string nodeName)

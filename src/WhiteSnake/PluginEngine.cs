@@ -100,10 +100,10 @@ namespace WhiteSnake
         /// If the instance does not implement IPlugin, the as-cast yields null and the event
         /// subscription throws.
         /// </summary>
-        public PluginProfile(Type ptype, object pintsance)
+        public PluginProfile(Type ptype, object pinstance)
         {
             this.PType = ptype;
-            this.PInstance = pintsance as IPlugin;
+            this.PInstance = pinstance as IPlugin;
             this.PInstance.SetValue += new PluginDelegates.ValueEH(PInstance_SetValue);
             this.PInstance.GetValue += new PluginDelegates.ValueEH(PInstance_GetValue);
         }
