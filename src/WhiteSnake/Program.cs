@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using System.Reflection;
@@ -11,7 +10,7 @@ namespace WhiteSnake
         public const string C_APP_VERSION = "3.0.1";
         public const string C_CONFIG_FILE = "config.ini";
 
-        [global::System.STAThreadAttribute]
+        [STAThread]
         static int Main(string[] args)
         {
             // Registered before anything else so the renamed library files resolve when they are
@@ -61,7 +60,7 @@ namespace WhiteSnake
                 if (File.Exists(i))
                 {
                     _OpenFileName = i;
-                    return true; ;
+                    return true;
                 }
             }
             return false;
