@@ -41,7 +41,7 @@ namespace Lanrolia
         event _Compiler.Signal CompilationStarted;
 
         /// <summary>
-        /// Handle
+        /// CompilationFinished event handler
         /// </summary>
         event _Compiler.Signal CompilationFinished;
     }

@@ -442,22 +442,22 @@ namespace Lanrolia
             ININode currentNode = null; // node, which will be added to INIFile on line terminator
             StringReader reader = new StringReader(parse_text); // String reader
             string line = "see ya in hell"; // string, which contained line data (always initilized)
-            byte noClbCounter = 0; // NO fucking more than 2 line-feeds
+            byte emptyLineCount = 0; // NO fucking more than 2 line-feeds
 
             // Parsing stops after three empty lines in a row. ReadLine keeps returning null at the
             // end of the text, so this also ends the loop there; text after three blank lines is
             // not read.
-            while (noClbCounter < 3)
+            while (emptyLineCount < 3)
             {
                 line = reader.ReadLine();
 
                 if (line == null || line == string.Empty)
                 {
-                    noClbCounter++;
+                    emptyLineCount++;
                     continue;
                 }
 
-                noClbCounter = 0;
+                emptyLineCount = 0;
 
                 // Empty lines were skipped above, so line[0] exists. A node joins ini.Nodes only
                 // when the next header or the end is reached.
@@ -555,10 +555,9 @@ namespace Lanrolia
 
         public static INIFile Load(string filename, Encoding encd)
         {
-            StreamReader fsw = new StreamReader(new FileStream(filename, FileMode.Open, FileAccess.Read), encd);
-            INIFile ini = Load(fsw);
-            CloseHandle(fsw.BaseStream);
-            fsw = null;
+            StreamReader reader = new StreamReader(new FileStream(filename, FileMode.Open, FileAccess.Read), encd);
+            INIFile ini = Load(reader);
+            CloseHandle(reader.BaseStream);
             return ini;
         }
 

@@ -43,21 +43,21 @@ namespace Lanrolia
             CompilationStarted(this);
             // The compiler executable is expected in the luac folder under the directory given to
             // the constructor.
-            string root = tmpdir + Path.DirectorySeparatorChar.ToString() + "luac52.exe";
+            string compilerPath = tmpdir + Path.DirectorySeparatorChar.ToString() + "luac52.exe";
             try
             {
                 scriptdir = new FileInfo(sourceFileName).Directory; // Extract file directory
-                int tmp = sourceFileName.LastIndexOf(Path.DirectorySeparatorChar) + 1;
-                scriptname = sourceFileName.Substring(tmp, sourceFileName.Length - tmp); // Extract filename
+                int nameStart = sourceFileName.LastIndexOf(Path.DirectorySeparatorChar) + 1;
+                scriptname = sourceFileName.Substring(nameStart, sourceFileName.Length - nameStart); // Extract filename
                 // "C:\s\Game.LUA" gives "Game", and the output goes to "C:\s\Game.out".
-                scriptname = scriptname.Substring(0, scriptname.ToLower().LastIndexOf(".lua")); // Atracts extension
+                scriptname = scriptname.Substring(0, scriptname.ToLower().LastIndexOf(".lua")); // Strips the extension
 
                 string out_file = scriptdir.FullName + Path.DirectorySeparatorChar + scriptname + ".out";
 
 
                 // Compiling ...
                 ProcessStartInfo psi = new ProcessStartInfo();
-                psi.FileName = root;
+                psi.FileName = compilerPath;
                 psi.Arguments = string.Format("-o \"{1}\" \"{0}\"", sourceFileName, out_file);
 
                 psi.UseShellExecute = false;
@@ -102,7 +102,7 @@ namespace Lanrolia
             if (!compiledOk)
                 SetStatus(this, "Compilation failed.");
             // The full compiler path is shortened to "lua" in the log.
-            ReceivedFullLog(this, logStr.Replace(root, "lua"));
+            ReceivedFullLog(this, logStr.Replace(compilerPath, "lua"));
 
             CompilationFinished(this);
         }

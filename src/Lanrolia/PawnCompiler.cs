@@ -54,8 +54,8 @@ namespace Lanrolia
             {
                 this.scriptdir = new FileInfo(sourceFileName).Directory;
                 // The name is taken after the last directory separator; "a.b.pwn" gives "a.b".
-                int el = sourceFileName.LastIndexOf(Path.DirectorySeparatorChar)+1;
-                this.scriptname = sourceFileName.Substring(el, sourceFileName.Length - el);
+                int nameStart = sourceFileName.LastIndexOf(Path.DirectorySeparatorChar)+1;
+                this.scriptname = sourceFileName.Substring(nameStart, sourceFileName.Length - nameStart);
                 // выделяем имя скрипта
                 this.scriptname = this.scriptname.Substring(0, this.scriptname.ToLower().LastIndexOf(".pwn"));
 
